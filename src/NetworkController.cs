@@ -1,0 +1,6 @@
+using UnityEngine;
+
+namespace Network
+{
+    public class NetworkController : MonoBehaviour { }
+}
