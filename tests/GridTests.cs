@@ -1,6 +1,8 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using Microsoft.AspNetCore.Builder;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -9,15 +11,47 @@ using Xunit;
 // The stand-in's scene and PlayerPrefs are global.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-public class GridTests
+// Each test has its own data folder and PlayerPrefs, and a server stand-in of its own where it starts one.
+public abstract class SceneTests : IDisposable
 {
-    public GridTests()
+    private WebApplication _server;
+
+    protected SceneTests()
     {
         Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", Directory.CreateTempSubdirectory().FullName);
         PlayerPrefs.DeleteAll();
     }
 
-    internal static ProjectListData Project(string src, string name, string owner, int version = 1) => new ProjectListData
+    public void Dispose()
+    {
+        PlayerLoop.Clear();
+        _server?.StopAsync().Wait();
+    }
+
+    protected string StartServer(params string[] args)
+    {
+        _server = ProjectServer.Server.Create(new[] { "--urls", "http://127.0.0.1:0" }.Concat(args).ToArray());
+        _server.StartAsync().Wait();
+        return _server.Urls.First();
+    }
+
+    protected static bool Has(string path)
+    {
+        try { MenuScene.Find(path); return true; }
+        catch (ArgumentException) { return false; }
+    }
+
+    protected static void WaitFor(Func<bool> condition)
+    {
+        var watch = Stopwatch.StartNew();
+        while (!condition())
+        {
+            Assert.True(watch.ElapsedMilliseconds < 10000, "timed out");
+            MenuScene.Wait(20);
+        }
+    }
+
+    protected static ProjectListData Project(string src, string name, string owner, int version = 1) => new ProjectListData
     {
         projectSrc = src,
         projectSize = 1000,
@@ -25,6 +59,10 @@ public class GridTests
     };
 
     // The scene as the start builds it, with the client's list filled as a reply from the server fills it.
+}
+
+public class GridTests : SceneTests
+{
     static ProjectGrid ShowList(params ProjectListData[] projects)
     {
         var grid = MenuScene.Build("http://127.0.0.1:9", "anna");
@@ -69,12 +107,12 @@ public class GridTests
         MenuScene.Find("Project_a/DeleteButton");
 
         MenuScene.Run("click Project_b");
-        Assert.Throws<ArgumentException>(() => MenuScene.Find("Project_a/Controls"));
+        Assert.False(Has("Project_a/Controls"));
         Assert.Equal("DownloadIcon", MenuScene.Find("Project_b/PlayButton").GetComponent<Image>().sprite.name);
-        Assert.Throws<ArgumentException>(() => MenuScene.Find("Project_b/DeleteButton"));
+        Assert.False(Has("Project_b/DeleteButton"));
 
         MenuScene.Run("click Project_b/Controls");
-        Assert.Throws<ArgumentException>(() => MenuScene.Find("Project_b/Controls"));
+        Assert.False(Has("Project_b/Controls"));
     }
 
     [Fact]
@@ -85,7 +123,7 @@ public class GridTests
         MenuScene.Run("enter Project_a");
         Assert.Equal(new Color(1, 0, 0, 1), MenuScene.Find("Project_a/HoverFrame/Top").GetComponent<Image>().color);
         MenuScene.Run("exit Project_a");
-        Assert.Throws<ArgumentException>(() => MenuScene.Find("Project_a/HoverFrame"));
+        Assert.False(Has("Project_a/HoverFrame"));
 
         PlayerPrefs.SetString("UIColorTint_Accent", "accent");
         ShowList(Project("a", "A", "anna"));
