@@ -19,6 +19,7 @@ public class WebSocketClient : MonoBehaviour
     private readonly ClientWebSocket _socket = new ClientWebSocket();
     // Messages arrive on a worker thread; Update handles them on the main thread, where the scene may change.
     private readonly ConcurrentQueue<JObject> _received = new ConcurrentQueue<JObject>();
+    private readonly Dictionary<string, Action<ProjectData>> _projectRequests = new Dictionary<string, Action<ProjectData>>();
 
     private void Start()
     {
@@ -61,7 +62,18 @@ public class WebSocketClient : MonoBehaviour
                 projectListFullyLoaded = true;
                 ProjectList.Reload(projectListDatas);
             }
+            else if (_projectRequests.Remove((string)message["projectSrc"], out var onReceived))
+            {
+                onReceived(message["projectData"].ToObject<ProjectData>());
+            }
         }
+    }
+
+    // Asks the server for one project's data; onReceived gets it on the main thread.
+    public void RequestProject(string projectSrc, Action<ProjectData> onReceived)
+    {
+        _projectRequests[projectSrc] = onReceived;
+        Send(new JObject { ["type"] = "getProject", ["projectSrc"] = projectSrc });
     }
 
     private void OnDestroy()

@@ -59,11 +59,7 @@ public abstract class SceneTests : IDisposable
     };
 
     // The scene as the start builds it, with the client's list filled as a reply from the server fills it.
-}
-
-public class GridTests : SceneTests
-{
-    static ProjectGrid ShowList(params ProjectListData[] projects)
+    protected static ProjectGrid ShowList(params ProjectListData[] projects)
     {
         var grid = MenuScene.Build("http://127.0.0.1:9", "anna");
         var client = UnityEngine.Object.FindAnyObjectByType<ProjectManager>().webSocketClient;
@@ -75,8 +71,11 @@ public class GridTests : SceneTests
         return grid;
     }
 
-    static float Alpha(string path) => MenuScene.Find(path).GetComponent<CanvasGroup>().alpha;
+    protected static float Alpha(string path) => MenuScene.Find(path).GetComponent<CanvasGroup>().alpha;
+}
 
+public class GridTests : SceneTests
+{
     [Fact]
     public void GridShowsSharedThenOwnProjectsSortedByNameAndDimsThoseNotDownloaded()
     {

@@ -153,14 +153,21 @@ namespace UnityEngine
 
         public static IEnumerable<GameObject> ActiveObjects => roots.ToList().SelectMany(r => r.gameObject.Tree(false));
 
+        // What the host did between frames counts as part of the last one, so its destroys are done first.
         public static void RunFrame()
         {
+            DestroyQueued();
             frameCount++;
             foreach (var b in Behaviours().Where(b => !b.started && b.isOn)) { b.started = true; b.Send("Start"); }
             foreach (var b in Behaviours().Where(b => b.started && b.isOn)) b.Send("Update");
             ResumeCoroutines(false);
             Canvas.ForceUpdateCanvases();
             ResumeCoroutines(true);
+            DestroyQueued();
+        }
+
+        static void DestroyQueued()
+        {
             while (destroyQueue.Count > 0)
             {
                 var o = destroyQueue[0];
