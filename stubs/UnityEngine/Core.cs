@@ -12,10 +12,11 @@ namespace UnityEngine
     public class Object
     {
         private string _name;
+        // A component's name is its object's.
         public string name
         {
             get => this is Component c ? c.gameObject._name : _name;
-            set { if (this is Component c) c.gameObject._name = value; else _name = value; }
+            set => _name = value;
         }
 
         // As in Unity, the object goes at the end of the frame, with its children.
