@@ -12,7 +12,7 @@ using UnityEngine.UI;
 
 public static class MenuScene
 {
-    public static RectTransform canvas;
+    private static RectTransform _canvas;
 
     public static ProjectGrid Build(string serverRoot, string username, float width = 1280, float height = 720)
     {
@@ -20,8 +20,8 @@ public static class MenuScene
         // What sign-in stores.
         PlayerPrefs.SetString("serverRoot", serverRoot);
         PlayerPrefs.SetString("username", username);
-        canvas = (RectTransform)new GameObject("Canvas", typeof(Canvas)).transform;
-        canvas.sizeDelta = new Vector2(width, height);
+        _canvas = (RectTransform)new GameObject("Canvas", typeof(Canvas)).transform;
+        _canvas.sizeDelta = new Vector2(width, height);
         Stretched("ProjectManager", typeof(ProjectManager));
         Stretched("NetworkController", typeof(Network.NetworkController));
         // The grid's fields are set before it wakes, as a scene's serialized fields are.
@@ -46,7 +46,7 @@ public static class MenuScene
     {
         var go = new GameObject(name, components);
         var rt = (RectTransform)go.transform;
-        rt.SetParent(canvas, false);
+        rt.SetParent(_canvas, false);
         rt.anchorMin = Vector2.zero;
         rt.anchorMax = Vector2.one;
         rt.sizeDelta = Vector2.zero;
@@ -95,7 +95,7 @@ public static class MenuScene
             case "enter": Find(arg).GetComponent<IPointerEnterHandler>().OnPointerEnter(new PointerEventData()); break;
             case "exit": Find(arg).GetComponent<IPointerExitHandler>().OnPointerExit(new PointerEventData()); break;
             case "drag": Drag(Number(arg)); break;
-            case "size": canvas.sizeDelta = new Vector2(Number(arg.Split(' ')[0]), Number(arg.Split(' ')[1])); break;
+            case "size": _canvas.sizeDelta = new Vector2(Number(arg.Split(' ')[0]), Number(arg.Split(' ')[1])); break;
             case "wait": Wait((int)Number(arg)); break;
             case "show": Console.Write(Show()); break;
             default: throw new ArgumentException("unknown input: " + line);

@@ -139,7 +139,7 @@ namespace UnityEngine
             var grid = t.GetComponent<GridLayoutGroup>();
             if (grid != null)
             {
-                int rows = (kids.Count + Math.Max(1, grid.constraintCount) - 1) / Math.Max(1, grid.constraintCount);
+                int n = Math.Max(1, grid.constraintCount), rows = (kids.Count + n - 1) / n;
                 return grid.padding.top + grid.padding.bottom + rows * grid.cellSize.y + Math.Max(0, rows - 1) * grid.spacing.y;
             }
             return t.GetComponent<TMPro.TextMeshProUGUI>()?.preferredHeight ?? 0;
