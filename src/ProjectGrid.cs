@@ -627,13 +627,13 @@ public class ProjectGrid : MonoBehaviour, IBeginDragHandler, IEndDragHandler
                 SetThumbnailCover(targetImg, s, titleObj);
                 yield break;
             }
+            Destroy(tex);
         }
 
         // Try Web
         string userID = PlayerPrefs.GetString("userid", "");
-        // imageSrc and the project source are put into the query and form as they stand, so the
-        // server gets whatever characters the project data holds.
-        string mediaUrl = PlayerPrefs.GetString("serverRoot") + "/api/getmedia?src=" + imageSrc + "&type=image";
+        // imageSrc is escaped for the query; the form encodes its own fields.
+        string mediaUrl = PlayerPrefs.GetString("serverRoot") + "/api/getmedia?src=" + Uri.EscapeDataString(imageSrc) + "&type=image";
         string authToken = PlayerPrefs.GetString("web_auth_token");
 
         WWWForm form = new WWWForm();
@@ -655,12 +655,13 @@ public class ProjectGrid : MonoBehaviour, IBeginDragHandler, IEndDragHandler
                 Texture2D tex = texHandler.texture;
                 Sprite s = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f));
                 _thumbnailCache[imageSrc] = s;
-                SetThumbnailCover(targetImg, s, titleObj);
+                // A rebuild while the request was out destroys this card, but the thumbnail is still kept.
+                if (targetImg != null) SetThumbnailCover(targetImg, s, titleObj);
                 
                 // Save Local
                 SaveThumbnailLocally(imageSrc, tex);
             }
-            else
+            else if (titleObj != null)
             {
                  // Fail, show title
                  titleObj.SetActive(true);

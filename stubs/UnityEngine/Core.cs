@@ -22,6 +22,13 @@ namespace UnityEngine
         // As in Unity, the object goes at the end of the frame, with its children.
         public static void Destroy(Object obj) => PlayerLoop.destroyQueue.Add(obj);
 
+        // As in Unity, a destroyed object compares equal to null.
+        public static bool operator ==(Object a, Object b) => ReferenceEquals(Alive(a), Alive(b));
+        public static bool operator !=(Object a, Object b) => !(a == b);
+        static Object Alive(Object o) => (o as GameObject ?? (o as Component)?.gameObject)?.destroyed == true ? null : o;
+        public override bool Equals(object other) => ReferenceEquals(this, other);
+        public override int GetHashCode() => base.GetHashCode();
+
         public static T FindAnyObjectByType<T>() where T : Component =>
             PlayerLoop.roots.ToList().SelectMany(r => r.gameObject.GetComponentsInChildren<T>()).FirstOrDefault();
     }
@@ -173,7 +180,7 @@ namespace UnityEngine
             {
                 var o = destroyQueue[0];
                 destroyQueue.RemoveAt(0);
-                DestroyNow((GameObject)o);
+                if (o is GameObject go) DestroyNow(go);
             }
         }
 
