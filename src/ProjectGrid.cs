@@ -756,9 +756,9 @@ public class ProjectGrid : MonoBehaviour, IBeginDragHandler, IEndDragHandler
              
              // A free-space value of zero or less is taken to mean "unknown", so the size check is
              // skipped and the prompt without free-space figures is used.
-             if (freeBytes > 0 && project.projectSize > (long)freeBytes)
+             if (freeBytes > 0 && project.projectSize > freeBytes)
              {
-                 string freeText = ((long)freeBytes / 1073741824f).ToString("#.00");
+                 string freeText = (freeBytes / 1073741824f).ToString("#.00");
                  msg = LocalizationSettings.StringDatabase.GetLocalizedString("SURE_TO_DOWNLOAD_DISKSPACE_NOT_ENOUGH", arguments: new object[] { project.projectData.projectName, sizeMB, freeText }).Replace("NEWLINE", System.Environment.NewLine);
                  _uiController.openGenericInfoField(msg);
                  return;
@@ -766,7 +766,7 @@ public class ProjectGrid : MonoBehaviour, IBeginDragHandler, IEndDragHandler
              
              if (freeBytes > 0)
              {
-                 string freeText = ((long)freeBytes / 1073741824f).ToString("#.00");
+                 string freeText = (freeBytes / 1073741824f).ToString("#.00");
                  msg = LocalizationSettings.StringDatabase.GetLocalizedString("SURE_TO_DOWNLOAD_DISKSPACE_KNOWN", arguments: new object[] { project.projectData.projectName, sizeMB, freeText }).Replace("NEWLINE", System.Environment.NewLine);
              }
              else
